@@ -24,6 +24,7 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20.Client
         public RemotingModuleInterface(string Url)
         {
             this.ConfigureProxy(this.GetType(), Url);
+            this._tp = this._tp ?? Activator.GetObject(this.GetType(), Url);
             SoapServices.PreLoad(typeof(PhoneIdentifier));
             SoapServices.PreLoad(typeof(PhoneInformation));
             SoapServices.PreLoad(typeof(DeviceConnection));

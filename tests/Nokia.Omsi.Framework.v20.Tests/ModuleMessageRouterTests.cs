@@ -1,0 +1,62 @@
+namespace Nokia.Omsi.Framework.v20.Tests
+{
+    using System;
+    using System.Diagnostics;
+    using Nokia.Omsi.Internal.Messaging;
+    using Nokia.Omsi.Internal.Messaging.Module.v20;
+    using Nokia.Omsi.Internal.Utils;
+    using Xunit;
+    using Wire = Nokia.Omsi.Internal.Messaging.DataTypes;
+
+    public class ModuleMessageRouterTests
+    {
+        private static readonly Wire.FirmwareVersion[] Offered =
+        {
+            new Wire.FirmwareVersion { firmwareVersionID = "fw1", version = "1.0" },
+            new Wire.FirmwareVersion { firmwareVersionID = "fw2", version = "2.0" }
+        };
+
+        [Theory]
+        [InlineData("fw2", "fw2")]
+        [InlineData("", null)]
+        [InlineData(null, null)]
+        public void RecoveryUpdateInformationPicksTheDefaultFromTheOfferedVersions(string defaultId, string expectedDefaultId)
+        {
+            using (ModuleMessageRouter router = CreateRouter())
+            {
+                Guid actionId = Register(router);
+
+                router.GetRecoveryUpdateInformationResult(actionId, new Wire.UpdateInformation { firmwareVersions = Offered, defaultFirmwareVersionID = defaultId, firmwareUpdateRecommended = 1 });
+
+                Nokia.Omsi.Data.UpdateInformation result = router.WaitGetRecoveryUpdateInformationResult(actionId);
+                Assert.Equal(new[] { "fw1", "fw2" }, Array.ConvertAll(result.FirmwareVersions, version => version.FirmwareVersionID));
+                Assert.Equal(expectedDefaultId, result.DefaultFirmwareVersion == null ? null : result.DefaultFirmwareVersion.FirmwareVersionID);
+                Assert.Equal(FirmwareUpdateRecommended.Recommended, result.FirmwareUpdateRecommended);
+            }
+        }
+
+        [Fact]
+        public void DefaultFirmwareThatIsNotOfferedIsRejected()
+        {
+            using (ModuleMessageRouter router = CreateRouter())
+            {
+                Guid actionId = Register(router);
+
+                Assert.Throws<ArgumentException>(() => router.GetRecoveryUpdateInformationResult(actionId, new Wire.UpdateInformation { firmwareVersions = Offered, defaultFirmwareVersionID = "fw3" }));
+                Assert.Throws<ArgumentException>(() => router.GetRecoveryUpdateInformationResult(actionId, new Wire.UpdateInformation { defaultFirmwareVersionID = "fw1" }));
+            }
+        }
+
+        private static ModuleMessageRouter CreateRouter()
+        {
+            return new ModuleMessageRouter(new ThreadSafeTracer("Tests", SourceLevels.Off, 0), "http://localhost:1/ModuleInterfaceSOAP", 0);
+        }
+
+        private static Guid Register(ModuleMessageRouter router)
+        {
+            Guid actionId = Guid.NewGuid();
+            router.Operations.RegisterOperation(new MessageRoutingParameters<Nokia.Omsi.Data.UpdateInformation>(actionId));
+            return actionId;
+        }
+    }
+}
