@@ -66,7 +66,8 @@ namespace Nokia.Omsi.Framework
             switch (locationId)
             {
                 case LocationId.AssemblyLocation:
-                    string folder = Path.GetDirectoryName(typeof(Location).Assembly.Location);
+                    // The code base, not the location: a host may run a shadow copy of the assembly.
+                    string folder = Path.GetDirectoryName(new Uri(typeof(Location).Assembly.CodeBase).LocalPath);
                     return new Location(new Uri(folder + Path.DirectorySeparatorChar));
                 default:
                     throw new ArgumentOutOfRangeException("locationId");
