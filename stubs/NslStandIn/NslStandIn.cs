@@ -52,6 +52,8 @@ namespace Nokia.Omsi.StandIn
         /// </summary>
         public static NslStandIn Start(string phonesFile, int port)
         {
+            // Mono's HTTP client now and then misreads a callback's reply after an interim "100 Continue".
+            System.Net.ServicePointManager.Expect100Continue = false;
             RemotingModuleInterface module = new RemotingModuleInterface(phonesFile);
             IDictionary properties = new Hashtable();
             properties["name"] = "NslStandIn-" + Guid.NewGuid();
