@@ -185,10 +185,11 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
         internal void LogoutResult(Guid actionId)
         {
             this.Tracer.TraceVerbose("Logout completed:{0}{1}", Environment.NewLine, actionId);
-            this.Operations.SetOperationAsComplete(actionId, actionId, false);
-            
+
             //Remove session id
             this.sessionId = string.Empty;
+
+            this.Operations.SetOperationAsComplete(actionId, actionId, false);
         }
 
         /// <summary>
