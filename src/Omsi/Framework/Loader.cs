@@ -58,9 +58,10 @@ namespace Nokia.Omsi.Framework
 
             Dictionary<string, XElement> found = XDocument.Load(path).Root.Elements("service")
                 .ToDictionary(service => (string)service.Attribute("namespace"));
-            foreach (string name in this.namespaces.Where(name => !found.ContainsKey(name)))
+            string missing = this.namespaces.FirstOrDefault(name => !found.ContainsKey(name));
+            if (missing != null)
             {
-                throw new InvalidOperationException(string.Format("The NSL service file {0} names no service for {1}.", path, name));
+                throw new InvalidOperationException(string.Format("The NSL service file {0} names no service for {1}.", path, missing));
             }
 
             this.services = found;
@@ -109,7 +110,7 @@ namespace Nokia.Omsi.Framework
 
         internal int GetModuleListeningPortNumber()
         {
-            return int.Parse(this.GetService(0, "clientPort"));
+            return this.GetClientPort(0);
         }
 
         internal string GetExtendedEndpoint()
@@ -119,7 +120,7 @@ namespace Nokia.Omsi.Framework
 
         internal int GetExtendedListeningPortNumber()
         {
-            return int.Parse(this.GetService(1, "clientPort"));
+            return this.GetClientPort(1);
         }
 
         internal string GetDataPackageManagementEndpoint()
@@ -144,7 +145,15 @@ namespace Nokia.Omsi.Framework
                 throw new InvalidOperationException("The NSL is not loaded.");
             }
 
-            return (string)this.services[this.namespaces[index]].Attribute(attribute) ?? "0";
+            return (string)this.services[this.namespaces[index]].Attribute(attribute);
+        }
+
+        /// <summary>
+        /// Gets the port on which the client listens for the service's callbacks; 0 (any) when none is named.
+        /// </summary>
+        private int GetClientPort(int index)
+        {
+            return int.Parse(this.GetService(index, "clientPort") ?? "0");
         }
     }
 
