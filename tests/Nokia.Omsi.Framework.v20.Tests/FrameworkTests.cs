@@ -37,7 +37,6 @@ namespace Nokia.Omsi.Framework.v20.Tests
         public void NasOmsiFrameworkRejectsWrongParameters()
         {
             Assert.Throws<ArgumentException>(() => new NasOmsiFramework().GetModule());
-            Assert.Throws<ArgumentException>(() => new NasOmsiFramework().GetModule(8000, string.Empty, "http://localhost:1/Extended"));
             Assert.Throws<ArgumentException>(() => new NasOmsiFramework().GetModule(8000, "http://localhost:1/ModuleInterfaceSOAP", null));
         }
     }

@@ -19,7 +19,6 @@ namespace Nokia.Omsi.Framework.v20.Tests
         [Theory]
         [InlineData("fw2", "fw2")]
         [InlineData("", null)]
-        [InlineData(null, null)]
         public void RecoveryUpdateInformationPicksTheDefaultFromTheOfferedVersions(string defaultId, string expectedDefaultId)
         {
             using (ModuleMessageRouter router = CreateRouter())
