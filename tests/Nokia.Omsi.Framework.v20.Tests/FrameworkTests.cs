@@ -34,9 +34,18 @@ namespace Nokia.Omsi.Framework.v20.Tests
         }
 
         [Fact]
+        public void NasOmsiFrameworkWithoutParametersTakesTheServiceFileEndpoints()
+        {
+            using (NasOmsiFramework framework = new NasOmsiFramework())
+            {
+                Assert.NotNull(framework.GetModule());
+                Assert.NotNull(framework.GetOmsiExtended());
+            }
+        }
+
+        [Fact]
         public void NasOmsiFrameworkRejectsWrongParameters()
         {
-            Assert.Throws<ArgumentException>(() => new NasOmsiFramework().GetModule());
             Assert.Throws<ArgumentException>(() => new NasOmsiFramework().GetModule(8000, "http://localhost:1/ModuleInterfaceSOAP", null));
         }
     }

@@ -117,6 +117,11 @@ namespace Nokia.Omsi.Framework.v20
                 {                    
                     nasLoader.LoadNas(omsiClientPort, moduleEndpoint, extendedEndpoint);
                 }
+                else if (omsiClientPort == 0 && moduleEndpoint == string.Empty && extendedEndpoint == string.Empty)
+                {
+                    // No parameters given: the NSL service file beside the assembly names the service points.
+                    nasLoader.LoadNas();
+                }
                 else
                 {
                     throw new ArgumentException("Wrong parameters.");

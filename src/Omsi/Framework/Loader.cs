@@ -158,7 +158,7 @@ namespace Nokia.Omsi.Framework
     }
 
     /// <summary>
-    /// Gives the endpoints of a NAS (network) NSL, as the caller names them.
+    /// Gives the endpoints of a NAS (network) NSL, as the caller names them or, when it names none, as the NSL service file does.
     /// </summary>
     internal sealed class NasLoader : IDisposable
     {
@@ -178,6 +178,23 @@ namespace Nokia.Omsi.Framework
             this.moduleEndpoint = moduleEndpoint;
             this.extendedEndpoint = extendedEndpoint;
             this.tracer.TraceInformation("NAS module endpoint:{0} extended endpoint:{1} client port:{2}", moduleEndpoint, extendedEndpoint, omsiClientPort);
+        }
+
+        /// <summary>
+        /// Loads the module and extended endpoints, and the module's client port, that the NSL service file beside the assembly names.
+        /// </summary>
+        internal void LoadNas()
+        {
+            Loader nsl = new Loader(Framework.Location.GetOmsiLocation(LocationId.AssemblyLocation), NslConsts.NSL_NAMESPACE_OMSI_MODULE_20, NslConsts.NSL_NAMESPACE_OMSI_EX_1, NslConsts.NSL_NAMESPACE_DATAPACKAGE_MAN_1, NslConsts.NSL_NAMESPACE_DOWNLOAD_MANAGER_1, this.tracer);
+            nsl.LoadNsl(LoadOptions.Default);
+            try
+            {
+                this.LoadNas(Convert.ToUInt16(nsl.GetModuleListeningPortNumber()), nsl.GetModuleEndpoint(), nsl.GetExtendedEndpoint());
+            }
+            finally
+            {
+                nsl.UnloadNsl(UnloadOptions.OnlyUnload);
+            }
         }
 
         internal string GetModuleEndpoint()
