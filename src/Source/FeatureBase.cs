@@ -109,6 +109,8 @@ namespace Nokia.Omsi.Module.v20
 				return;
 			}
 
+			// BeginInvoke takes a delegate of one target: one that invokes all the subscribers.
+			tempEventHandler = new EventHandler<UserInteractionEventArgs>(tempEventHandler.Invoke);
 			UserInteractionEventArgs args = new UserInteractionEventArgs(userInteractionData);
 			tempEventHandler.BeginInvoke(this, args, (ar) => {
 			    if (args.TextResult == null)

@@ -94,16 +94,15 @@ namespace Nokia.Omsi.Framework.v20.Tests
                 Settings settings = new Settings(session.Module, connection, phoneId);
                 BackupRestore backupRestore = new BackupRestore(session.Module, connection, phoneId);
                 List<UserInteraction> asked = new List<UserInteraction>();
-                backupRestore.UserInteractionEvent += (sender, e) =>
-                {
-                    asked.Add(e.UserInteraction);
-                    e.ChoiceIdResult = 0;
-                };
+                backupRestore.UserInteractionEvent += (sender, e) => asked.Add(e.UserInteraction);
+                backupRestore.UserInteractionEvent += (sender, e) => e.ChoiceIdResult = 0;
 
                 SetBrightness(settings, "10");
                 BackupUserDataResult backup = backupRestore.BackupUserData(false, new[] { "Display", "Contacts" });
                 SetBrightness(settings, "90");
-                RestoreUserDataResult restore = backupRestore.RestoreUserData(backup.BackupId, KeepBackupData.Delete);
+                IAsyncResult restoring = backupRestore.BeginRestoreUserData(backup.BackupId, KeepBackupData.Delete, null, null);
+                Assert.True(restoring.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(10)));
+                RestoreUserDataResult restore = backupRestore.EndRestoreUserData(restoring);
 
                 Assert.Equal(new[] { "Contacts" }, backup.FailedSettings);
                 Assert.Empty(restore.FailedSettings);
