@@ -88,7 +88,7 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20.Client
                 modelName = Text(model, "name"),
                 connectionHardware = Text(model, "connectionHardware"),
                 supportedFunctions = Functions(model),
-                modelImage = new SoapBase64Binary(this.Image(model) ?? new byte[0])
+                modelImage = this.Image(model) == null ? null : new SoapBase64Binary(this.Image(model))
             }).ToArray()));
         }
 

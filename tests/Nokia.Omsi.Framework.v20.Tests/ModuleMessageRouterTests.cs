@@ -46,6 +46,20 @@ namespace Nokia.Omsi.Framework.v20.Tests
             }
         }
 
+        [Fact]
+        public void PhoneModelWithoutAnImageIsListed()
+        {
+            using (ModuleMessageRouter router = CreateRouter())
+            {
+                Guid actionId = Guid.NewGuid();
+                router.Operations.RegisterOperation(new MessageRoutingParameters<System.Collections.Generic.IList<Nokia.Omsi.Data.PhoneModelInformation>>(actionId));
+
+                router.GetAllPhoneModelsResult(actionId, new[] { new Wire.PhoneModelInformation { modelName = "Nokia 6300", supportedFunctions = new Wire.FunctionSupport() } });
+
+                Assert.Null(router.WaitGetAllPhoneModelsResult(actionId)[0].ModelImage);
+            }
+        }
+
         private static ModuleMessageRouter CreateRouter()
         {
             return new ModuleMessageRouter(new ThreadSafeTracer("Tests", SourceLevels.Off, 0), "http://localhost:1/ModuleInterfaceSOAP", 0);

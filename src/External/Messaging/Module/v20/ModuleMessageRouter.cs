@@ -291,7 +291,7 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
             //convert the return value as a list of local PhoneModelInformations.
             foreach (Nokia.Omsi.Internal.Messaging.DataTypes.PhoneModelInformation phoneModel in result)
             {
-                phoneModels.Add(new Nokia.Omsi.Data.PhoneModelInformation(phoneModel.modelName, phoneModel.connectionHardware, this.GetFunctionSupport(phoneModel.supportedFunctions), phoneModel.modelImage.Value));
+                phoneModels.Add(new Nokia.Omsi.Data.PhoneModelInformation(phoneModel.modelName, phoneModel.connectionHardware, this.GetFunctionSupport(phoneModel.supportedFunctions), phoneModel.modelImage == null ? null : phoneModel.modelImage.Value));
             }
             this.Operations.SetOperationAsComplete(actionId, phoneModels,true);
         }
