@@ -65,14 +65,14 @@ namespace Nokia.Omsi.Module.v20
         {
             try
             {
-                if (partialBackupOptions == null)
+                if (!fullBackup && partialBackupOptions == null)
                 {
                     throw new ArgumentNullException("partialBackupOptions");
                 }
 
                 Guid actionId = Guid.NewGuid();
 
-                List<String> options = new List<string>(partialBackupOptions);
+                List<String> options = new List<string>(partialBackupOptions ?? new string[0]);
 
                 AsyncResult<BackupUserDataResult> asyncResult = 
                     new AsyncResult<BackupUserDataResult>(callback, state, actionId);

@@ -51,7 +51,7 @@ namespace Nokia.Omsi.Module.v20
 		{
 			if (phoneIdentifier == null)
 			{
-				throw new ArgumentException("phoneIdentifier");
+				throw new ArgumentNullException("phoneIdentifier");
 			}
 
 			this.phoneIdentifier = phoneIdentifier;

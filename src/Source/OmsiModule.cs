@@ -483,14 +483,19 @@ namespace Nokia.Omsi.Module.v20
 				return;
 			}
 
-			//Shut down the module if it's still connected.
-			if (this.moduleMessageRouter.IsSessionEstablished)
+			try
 			{
-				this.Shutdown(new TimeSpan(0,0,3));
+				//Shut down the module if it's still connected.
+				if (this.moduleMessageRouter.IsSessionEstablished)
+				{
+					this.Shutdown(new TimeSpan(0,0,3));
+				}
 			}
-
-			this.moduleMessageRouter.Dispose();
-			this.disposed = true;
+			finally
+			{
+				this.moduleMessageRouter.Dispose();
+				this.disposed = true;
+			}
 		}
 
 		#endregion

@@ -318,8 +318,9 @@ namespace Nokia.Omsi.Framework.v20
             }
             catch (Exception ex)
             {
+                this.tracer.TraceException(ex);
                 this.Dispose(true);
-                throw ex;
+                throw;
             }
         }
 
@@ -527,7 +528,7 @@ namespace Nokia.Omsi.Framework.v20
             {
                 this.CheckDispose();
 
-                return this.module != null;
+                return this.extended != null;
             }
         }
 
