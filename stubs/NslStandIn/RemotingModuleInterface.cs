@@ -83,12 +83,16 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20.Client
 
         public void getAllPhoneModels(string sessionID, string actionID)
         {
-            this.Run(sessionID, actionID, url => Send(url, "getAllPhoneModelsResult", actionID, this.phones.Elements("model").Select(model => new PhoneModelInformation
+            this.Run(sessionID, actionID, url => Send(url, "getAllPhoneModelsResult", actionID, this.phones.Elements("model").Select(model =>
             {
-                modelName = Text(model, "name"),
-                connectionHardware = Text(model, "connectionHardware"),
-                supportedFunctions = Functions(model),
-                modelImage = this.Image(model) == null ? null : new SoapBase64Binary(this.Image(model))
+                byte[] image = this.Image(model);
+                return new PhoneModelInformation
+                {
+                    modelName = Text(model, "name"),
+                    connectionHardware = Text(model, "connectionHardware"),
+                    supportedFunctions = Functions(model),
+                    modelImage = image == null ? null : new SoapBase64Binary(image)
+                };
             }).ToArray()));
         }
 

@@ -23,7 +23,7 @@ namespace Nokia.Omsi.Framework.v20.Tests
         {
             using (ModuleMessageRouter router = CreateRouter())
             {
-                Guid actionId = Register(router);
+                Guid actionId = Register<Nokia.Omsi.Data.UpdateInformation>(router);
 
                 router.GetRecoveryUpdateInformationResult(actionId, new Wire.UpdateInformation { firmwareVersions = Offered, defaultFirmwareVersionID = defaultId, firmwareUpdateRecommended = 1 });
 
@@ -39,7 +39,7 @@ namespace Nokia.Omsi.Framework.v20.Tests
         {
             using (ModuleMessageRouter router = CreateRouter())
             {
-                Guid actionId = Register(router);
+                Guid actionId = Register<Nokia.Omsi.Data.UpdateInformation>(router);
 
                 Assert.Throws<ArgumentException>(() => router.GetRecoveryUpdateInformationResult(actionId, new Wire.UpdateInformation { firmwareVersions = Offered, defaultFirmwareVersionID = "fw3" }));
                 Assert.Throws<ArgumentException>(() => router.GetRecoveryUpdateInformationResult(actionId, new Wire.UpdateInformation { defaultFirmwareVersionID = "fw1" }));
@@ -51,8 +51,7 @@ namespace Nokia.Omsi.Framework.v20.Tests
         {
             using (ModuleMessageRouter router = CreateRouter())
             {
-                Guid actionId = Guid.NewGuid();
-                router.Operations.RegisterOperation(new MessageRoutingParameters<System.Collections.Generic.IList<Nokia.Omsi.Data.PhoneModelInformation>>(actionId));
+                Guid actionId = Register<System.Collections.Generic.IList<Nokia.Omsi.Data.PhoneModelInformation>>(router);
 
                 router.GetAllPhoneModelsResult(actionId, new[] { new Wire.PhoneModelInformation { modelName = "Nokia 6300", supportedFunctions = new Wire.FunctionSupport() } });
 
@@ -65,10 +64,10 @@ namespace Nokia.Omsi.Framework.v20.Tests
             return new ModuleMessageRouter(new ThreadSafeTracer("Tests", SourceLevels.Off, 0), "http://localhost:1/ModuleInterfaceSOAP", 0);
         }
 
-        private static Guid Register(ModuleMessageRouter router)
+        private static Guid Register<T>(ModuleMessageRouter router)
         {
             Guid actionId = Guid.NewGuid();
-            router.Operations.RegisterOperation(new MessageRoutingParameters<Nokia.Omsi.Data.UpdateInformation>(actionId));
+            router.Operations.RegisterOperation(new MessageRoutingParameters<T>(actionId));
             return actionId;
         }
     }
