@@ -128,7 +128,7 @@ namespace Nokia.Omsi.Framework.v20
                 }
 
                 this.module = new OmsiModule(this.Tracer, this.nasLoader.GetModuleEndpoint(), Convert.ToUInt16(this.nasLoader.ModuleClientServerPort()));
-                this.extended = new OmsiExtended((IModule)this.module, this.nasLoader.GetExtendedEndpoint(), Convert.ToUInt16(this.nasLoader.ExtendedClientServerPort()), this.Tracer);
+                this.extended = new OmsiExtended(this.module, this.nasLoader.GetExtendedEndpoint(), Convert.ToUInt16(this.nasLoader.ExtendedClientServerPort()), this.Tracer);
                 
                 this.module.Init(this.extended);
                 return this.module;

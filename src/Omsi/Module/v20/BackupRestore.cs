@@ -106,10 +106,7 @@ namespace Nokia.Omsi.Module.v20
                 }
                 AsyncResult<BackupUserDataResult> result = (AsyncResult<BackupUserDataResult>)asyncResult;
 
-                BackupUserDataResult backupUserDataResult = 
-                    this.ModuleMessageRouter.WaitBackupUserDataResult(result.ActionId);
-
-                return backupUserDataResult;
+                return this.ModuleMessageRouter.WaitBackupUserDataResult(result.ActionId);
             }
             catch (Exception e)
             {
@@ -186,10 +183,7 @@ namespace Nokia.Omsi.Module.v20
 
                 AsyncResult<RestoreUserDataResult> result = (AsyncResult<RestoreUserDataResult>)asyncResult;
 
-                RestoreUserDataResult restoreUserDataResult = 
-			        this.ModuleMessageRouter.WaitRestoreUserDataResult(result.ActionId);
-
-                return restoreUserDataResult;
+                return this.ModuleMessageRouter.WaitRestoreUserDataResult(result.ActionId);
             }
             catch (Exception e)
             {

@@ -120,7 +120,7 @@ namespace Nokia.Omsi.Module.v20
 
 			    try
 			    {
-			        this.ModuleMessageRouter.UserInteractionResult((int)args.ChoiceIdResult, args.TextResult, actionId);
+			        this.ModuleMessageRouter.UserInteractionResult(args.ChoiceIdResult, args.TextResult, actionId);
 			    }
 			    catch (CommunicationException)
 			    {

@@ -91,9 +91,7 @@ namespace Nokia.Omsi.Module.v20
                 }
 
                 AsyncResult<PhoneSelfTestResult> ar = (AsyncResult<PhoneSelfTestResult>)asyncResult;
-                PhoneSelfTestResult result = ModuleMessageRouter.WaitPhoneSelfTestResult(ar.ActionId);
-
-                return result;
+                return ModuleMessageRouter.WaitPhoneSelfTestResult(ar.ActionId);
             }
             catch (Exception ex)
             {

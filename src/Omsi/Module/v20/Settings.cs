@@ -96,8 +96,7 @@ namespace Nokia.Omsi.Module.v20
                 }
 
                 AsyncResult<SupportedSettingsResult> result = (AsyncResult<SupportedSettingsResult>)asyncResult;
-                SupportedSettingsResult supportedSettingsResult = this.ModuleMessageRouter.WaitGetSupportedSettingsResult(result.ActionId);
-                return supportedSettingsResult;
+                return this.ModuleMessageRouter.WaitGetSupportedSettingsResult(result.ActionId);
 
             }
             catch (Exception ex)
@@ -196,8 +195,7 @@ namespace Nokia.Omsi.Module.v20
                 }
 
                 AsyncResult<SettingsResult> result = (AsyncResult<SettingsResult>)asyncResult;
-                SettingsResult settingsResult = this.ModuleMessageRouter.WaitGetSettingsResult(result.ActionId);
-                return settingsResult;
+                return this.ModuleMessageRouter.WaitGetSettingsResult(result.ActionId);
             }
             catch (Exception ex)
             {

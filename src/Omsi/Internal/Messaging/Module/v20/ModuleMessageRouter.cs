@@ -53,7 +53,7 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
 
             //Init host
             RemotingHostInitParameters initParameters = new RemotingHostInitParameters(typeof(ClientInterfaceSOAP), NslConsts.NSL_NAMESPACE_OMSI_CLIENT_20_ID + @"-" + this.channelId, this.GetType().Name, tracer);
-            initParameters.PortNumber = (int)clientPortNumber;
+            initParameters.PortNumber = clientPortNumber;
             initParameters.Mode = WellKnownObjectMode.Singleton;
             this.host = new RemotingHost(initParameters);
 
@@ -298,8 +298,7 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
 
         private Nokia.Omsi.Data.FunctionSupport GetFunctionSupport(Nokia.Omsi.Internal.Messaging.DataTypes.FunctionSupport functionSupport)
         {
-            Nokia.Omsi.Data.FunctionSupport modelFunctionSupport = new Nokia.Omsi.Data.FunctionSupport(functionSupport.usageSupported, functionSupport.backupSupported, functionSupport.partialbackupSupported, functionSupport.recoverySupported, functionSupport.settingsSupported, functionSupport.selftestSupported);
-            return modelFunctionSupport;
+            return new Nokia.Omsi.Data.FunctionSupport(functionSupport.usageSupported, functionSupport.backupSupported, functionSupport.partialbackupSupported, functionSupport.recoverySupported, functionSupport.settingsSupported, functionSupport.selftestSupported);
         }
 
         /// <summary>
@@ -422,8 +421,7 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
                 throw new ArgumentException("Default firmware specified, but it was not found in the firmware versions list.", "updateInformation.defaultFirmwareVersionID");
             }
 
-            Nokia.Omsi.Data.UpdateInformation outcome = new Nokia.Omsi.Data.UpdateInformation(firmwareVersions, defaultFirmwareVersion, updateInformation.highLevelUpdateSupported, (Nokia.Omsi.FirmwareUpdateRecommended)Enum.ToObject(typeof(Nokia.Omsi.FirmwareUpdateRecommended), updateInformation.firmwareUpdateRecommended));
-            return outcome;
+            return new Nokia.Omsi.Data.UpdateInformation(firmwareVersions, defaultFirmwareVersion, updateInformation.highLevelUpdateSupported, (Nokia.Omsi.FirmwareUpdateRecommended)Enum.ToObject(typeof(Nokia.Omsi.FirmwareUpdateRecommended), updateInformation.firmwareUpdateRecommended));
         }
 
         private Nokia.Omsi.Data.PhoneInformation GetPhoneInformation(Nokia.Omsi.Internal.Messaging.DataTypes.PhoneInformation phoneInformation)

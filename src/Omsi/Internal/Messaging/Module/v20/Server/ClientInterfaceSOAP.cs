@@ -18,8 +18,8 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20.Server
     {
         #region Public Methods
 
-        private void RunPhoneConnectedThread(ref string sessionID,
-            ref Internal.Messaging.DataTypes.DeviceConnection connection)
+        private void RunPhoneConnectedThread(string sessionID,
+            Internal.Messaging.DataTypes.DeviceConnection connection)
         {
             ModuleMessageRouter moduleRouter = (ModuleMessageRouter)SessionTracker.GetModuleRouter(sessionID);
             moduleRouter.PhoneConnected(connection);
@@ -60,7 +60,7 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20.Server
         {
             ThreadStart del = delegate()
             {
-                RunPhoneConnectedThread(ref sessionID, ref connection);
+                RunPhoneConnectedThread(sessionID, connection);
             };
             new Thread(del).Start();
         }
