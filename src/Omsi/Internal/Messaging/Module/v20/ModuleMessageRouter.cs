@@ -346,18 +346,18 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
         /// <summary>
         /// Forwards message "GetPhoneInfo" to SOAP client.
         /// </summary>      
-        /// <param name="deviceConnectionId"></param>
+        /// <param name="connection"></param>
         /// <param name="includeUpdateInformation">True if update information should also be included in request.</param>
-        internal void GetPhoneInfo(MessageRoutingParameters<PhoneInformationResult> args, Connection deviceConnectionId, bool includeUpdateInformation)
+        internal void GetPhoneInfo(MessageRoutingParameters<PhoneInformationResult> args, Connection connection, bool includeUpdateInformation)
         {
-            RouterBase.VerifySessionAndConnectionId(sessionId, deviceConnectionId);
+            RouterBase.VerifySessionAndConnectionId(sessionId, connection);
 
             this.Operations.RegisterOperation(args);
-            this.Tracer.TraceVerbose("GetPhoneInfo:{3}Args:{0}{3}Connection Id:{1}{3}Include update information:{2}{3}", args, deviceConnectionId, includeUpdateInformation, Environment.NewLine);
+            this.Tracer.TraceVerbose("GetPhoneInfo:{3}Args:{0}{3}Connection Id:{1}{3}Include update information:{2}{3}", args, connection, includeUpdateInformation, Environment.NewLine);
 
             try
             {
-                this.moduleInterfaceSOAPClient.getPhoneInfo(this.sessionId, deviceConnectionId.Id, args.ActionId.ToString(), includeUpdateInformation);
+                this.moduleInterfaceSOAPClient.getPhoneInfo(this.sessionId, connection.Id, args.ActionId.ToString(), includeUpdateInformation);
             }
             catch (Exception ex)
             {
@@ -469,17 +469,17 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
         /// <summary>
         /// Forwards message "GetUsageInfo" to SOAP client.
         /// </summary>        
-        /// <param name="deviceConnectionId">The device connection id</param>
-        internal void GetUsageInfo(MessageRoutingParameters<UsageInfoResult> args, Nokia.Omsi.Data.PhoneIdentifier phoneId, Connection deviceConnectionId)
+        /// <param name="connection">The device connection</param>
+        internal void GetUsageInfo(MessageRoutingParameters<UsageInfoResult> args, Nokia.Omsi.Data.PhoneIdentifier phoneId, Connection connection)
         {
-            RouterBase.VerifySessionAndConnectionId(sessionId, deviceConnectionId);
+            RouterBase.VerifySessionAndConnectionId(sessionId, connection);
 
             this.Operations.RegisterOperation(args);
             this.Tracer.TraceVerbose("GetUsageInfo:{0}{1}{0}{2}", Environment.NewLine, args, phoneId);
 
             try
             {
-                this.moduleInterfaceSOAPClient.getUsageInfo(this.sessionId, deviceConnectionId.Id,GetPhoneIdentifier(phoneId),
+                this.moduleInterfaceSOAPClient.getUsageInfo(this.sessionId, connection.Id,GetPhoneIdentifier(phoneId),
                     args.ActionId.ToString());
             }
             catch (Exception ex)
@@ -512,16 +512,16 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
         /// <summary>
         /// Forwards message "PhoneSelfTest" to SOAP client.
         /// </summary>        
-        internal void PhoneSelfTest(MessageRoutingParameters<PhoneSelfTestResult> args, Connection deviceConnectionId)
+        internal void PhoneSelfTest(MessageRoutingParameters<PhoneSelfTestResult> args, Connection connection)
         {
-            RouterBase.VerifySessionAndConnectionId(sessionId, deviceConnectionId);
+            RouterBase.VerifySessionAndConnectionId(sessionId, connection);
 
             this.Operations.RegisterOperation(args);
             this.Tracer.TraceVerbose("PhoneSelfTest:{0}{1}", Environment.NewLine, args);
 
             try
             {
-                this.moduleInterfaceSOAPClient.phoneSelfTest(deviceConnectionId.Id, this.sessionId,
+                this.moduleInterfaceSOAPClient.phoneSelfTest(connection.Id, this.sessionId,
                     args.ActionId.ToString());
             }
             catch (Exception ex)
@@ -556,16 +556,16 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
         /// <summary>
         /// Sends a message "GetSupportedSettings" to the module via SOAP-interface.
         /// </summary>
-        internal void GetSupportedSettings(MessageRoutingParameters<SupportedSettingsResult> args, Connection deviceConnectionId, Nokia.Omsi.Data.PhoneIdentifier phoneId,  bool includeDefaultSettings)
+        internal void GetSupportedSettings(MessageRoutingParameters<SupportedSettingsResult> args, Connection connection, Nokia.Omsi.Data.PhoneIdentifier phoneId,  bool includeDefaultSettings)
         {
-            RouterBase.VerifySessionAndConnectionId(sessionId, deviceConnectionId);
+            RouterBase.VerifySessionAndConnectionId(sessionId, connection);
 
             this.Operations.RegisterOperation(args);
             this.Tracer.TraceVerbose("GetSupportedSettings:{0}{1}", Environment.NewLine, args);
 
             try
             {
-                this.moduleInterfaceSOAPClient.getSupportedSettings(this.sessionId, deviceConnectionId.Id,GetPhoneIdentifier(phoneId), args.ActionId.ToString(),includeDefaultSettings);
+                this.moduleInterfaceSOAPClient.getSupportedSettings(this.sessionId, connection.Id,GetPhoneIdentifier(phoneId), args.ActionId.ToString(),includeDefaultSettings);
             }
             catch (Exception ex)
             {
@@ -699,17 +699,17 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
         /// <summary>
         /// Forwards message "BackupUserData" to SOAP client.
         /// </summary>        
-        /// <param name="deviceConnectionId"></param>     
-        internal void BackupUserData(MessageRoutingParameters<BackupUserDataResult> args, Connection deviceConnectionId, Nokia.Omsi.Data.PhoneIdentifier phoneId, bool fullBackup, string[] partialBackupOptions)
+        /// <param name="connection"></param>     
+        internal void BackupUserData(MessageRoutingParameters<BackupUserDataResult> args, Connection connection, Nokia.Omsi.Data.PhoneIdentifier phoneId, bool fullBackup, string[] partialBackupOptions)
         {
-            RouterBase.VerifySessionAndConnectionId(sessionId, deviceConnectionId);
+            RouterBase.VerifySessionAndConnectionId(sessionId, connection);
 
             this.Operations.RegisterOperation(args);
             this.Tracer.TraceVerbose("BackupUserDataResult:{0}{1}, PhoneId: {2}", Environment.NewLine, args, phoneId);
 
             try
             {
-                this.moduleInterfaceSOAPClient.backupUserData(sessionId, deviceConnectionId.Id, GetPhoneIdentifier(phoneId), args.ActionId.ToString(), fullBackup, partialBackupOptions);
+                this.moduleInterfaceSOAPClient.backupUserData(sessionId, connection.Id, GetPhoneIdentifier(phoneId), args.ActionId.ToString(), fullBackup, partialBackupOptions);
             }
             catch (Exception ex)
             {
@@ -744,16 +744,16 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
         /// <summary>
         /// Forwards message "RestoreUserData" to SOAP client.
         /// </summary>   
-        internal void RestoreUserData(MessageRoutingParameters<RestoreUserDataResult> args, Connection deviceConnectionId, Nokia.Omsi.Data.PhoneIdentifier phoneId, string backupId, KeepBackupData omsiKeepBackupData)
+        internal void RestoreUserData(MessageRoutingParameters<RestoreUserDataResult> args, Connection connection, Nokia.Omsi.Data.PhoneIdentifier phoneId, string backupId, KeepBackupData omsiKeepBackupData)
         {
-            RouterBase.VerifySessionAndConnectionId(sessionId, deviceConnectionId);
+            RouterBase.VerifySessionAndConnectionId(sessionId, connection);
 
             this.Operations.RegisterOperation(args);
             this.Tracer.TraceVerbose("RestoreUserData:{0}{1}, PhoneId: {2}", Environment.NewLine, args, phoneId);
 
             try
             {
-                this.moduleInterfaceSOAPClient.restoreUserData(sessionId, deviceConnectionId.Id, GetPhoneIdentifier(phoneId), args.ActionId.ToString(), backupId, (int)omsiKeepBackupData);
+                this.moduleInterfaceSOAPClient.restoreUserData(sessionId, connection.Id, GetPhoneIdentifier(phoneId), args.ActionId.ToString(), backupId, (int)omsiKeepBackupData);
             }
             catch (Exception ex)
             {
@@ -788,17 +788,17 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
         /// <summary>
         /// Forwards message "GetUpdateInformation" to module.
         /// </summary>
-        /// <param name="deviceConnectionId"></param>
-        internal void GetRecoveryUpdateInformation(MessageRoutingParameters<Nokia.Omsi.Data.UpdateInformation> args, string modelName, Connection deviceConnectionId)
+        /// <param name="connection"></param>
+        internal void GetRecoveryUpdateInformation(MessageRoutingParameters<Nokia.Omsi.Data.UpdateInformation> args, string modelName, Connection connection)
         {           
-            RouterBase.VerifySessionAndConnectionId(sessionId, deviceConnectionId);
+            RouterBase.VerifySessionAndConnectionId(sessionId, connection);
 
             this.Operations.RegisterOperation(args);
             this.Tracer.TraceVerbose("GetRecoveryUpdateInformation:{0}{1}", Environment.NewLine, args);
                       
             try
             {
-                this.moduleInterfaceSOAPClient.getRecoveryUpdateInformation(sessionId, deviceConnectionId.Id, modelName, args.ActionId.ToString());
+                this.moduleInterfaceSOAPClient.getRecoveryUpdateInformation(sessionId, connection.Id, modelName, args.ActionId.ToString());
             }
             catch (Exception ex)
             {
@@ -834,10 +834,10 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
         /// <summary>
         /// Forwards message "UpdatePhone" to module.
         /// </summary>
-        /// <param name="deviceConnectionId"></param>
-        internal void UpdatePhone(MessageRoutingParameters<string> args, Connection deviceConnectionId, UpdatePhoneParameters  updatePhoneParameters)
+        /// <param name="connection"></param>
+        internal void UpdatePhone(MessageRoutingParameters<string> args, Connection connection, UpdatePhoneParameters  updatePhoneParameters)
         {            
-            RouterBase.VerifySessionAndConnectionId(sessionId, deviceConnectionId);
+            RouterBase.VerifySessionAndConnectionId(sessionId, connection);
 
             this.Operations.RegisterOperation(args);
             this.Tracer.TraceVerbose("UpdatePhone:{0}{1}{0}{2}", Environment.NewLine, args, updatePhoneParameters);
@@ -845,7 +845,7 @@ namespace Nokia.Omsi.Internal.Messaging.Module.v20
             try
             {
 
-                this.moduleInterfaceSOAPClient.updatePhone(this.sessionId, deviceConnectionId.Id, GetPhoneIdentifier(updatePhoneParameters.PhoneIdentifier),
+                this.moduleInterfaceSOAPClient.updatePhone(this.sessionId, connection.Id, GetPhoneIdentifier(updatePhoneParameters.PhoneIdentifier),
                     args.ActionId.ToString(), updatePhoneParameters.ModelName, updatePhoneParameters.IgnorePhone,
                     (int)updatePhoneParameters.UpdateFirmware, updatePhoneParameters.Refurbish, updatePhoneParameters.VersionId, updatePhoneParameters.BackupId);
             }
